@@ -14,7 +14,7 @@ namespace DPUruNet
 
         public enum CaptureProcessing { DP_IMG_PROC_DEFAULT }
 
-        public enum CaptureQuality { DP_QUALITY_GOOD, DP_QUALITY_CANCELED }
+        public enum CaptureQuality { DP_QUALITY_CANCELED }
 
         public enum ReaderStatuses { DP_STATUS_READY, DP_STATUS_BUSY, DP_STATUS_NEED_CALIBRATION }
 
@@ -83,14 +83,14 @@ namespace DPUruNet
 
     public class ReaderStatus
     {
-        public Constants.ReaderStatuses Status { get; set; }
+        public Constants.ReaderStatuses Status { get; }
     }
 
     public class CaptureResult
     {
-        public Fid Data { get; set; }
-        public Constants.ResultCode ResultCode { get; set; }
-        public Constants.CaptureQuality Quality { get; set; }
+        public Fid Data { get; }
+        public Constants.ResultCode ResultCode { get; }
+        public Constants.CaptureQuality Quality { get; }
     }
 
     public class Fid
@@ -99,9 +99,9 @@ namespace DPUruNet
 
         public class Fiv
         {
-            public byte[] RawImage { get; set; }
-            public int Width { get; set; }
-            public int Height { get; set; }
+            public byte[] RawImage { get; }
+            public int Width { get; }
+            public int Height { get; }
         }
     }
 }
