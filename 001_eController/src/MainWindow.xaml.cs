@@ -18,7 +18,7 @@ namespace eController
     {
         /// <summary>
         /// Static so the navigation pages can read the detection results; BarcodePage copies
-        /// isInitialize once, when it is constructed.
+        /// isInitialize in Init, when it is constructed or its worker is recreated.
         /// </summary>
         public static bool isInitialize;
         public static bool isRfidIn;
@@ -215,7 +215,7 @@ namespace eController
             //.exe is exist
             if (cFile.Exists)
             {
-                Process cProc = new Process();
+                using Process cProc = new Process();
                 cProc.StartInfo.FileName = smartCardPath;
                 //Hide console window
                 cProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -278,7 +278,7 @@ namespace eController
             //.exe is exist
             if (cFile.Exists)
             {
-                Process cProc = new Process();
+                using Process cProc = new Process();
                 cProc.StartInfo.FileName = fingerPrintPath;
                 //Hide console window
                 cProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -314,7 +314,7 @@ namespace eController
             //.exe is exist
             if (cFile.Exists)
             {
-                Process cProc = new Process();
+                using Process cProc = new Process();
                 cProc.StartInfo.FileName = nfcPath;
                 //Hide console window
                 cProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -349,7 +349,7 @@ namespace eController
             //.exe is exist
             if (cFile.Exists)
             {
-                Process cProc = new Process();
+                using Process cProc = new Process();
                 cProc.StartInfo.FileName = dBarcodePath;
                 //Hide console window
                 cProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;

@@ -15,7 +15,7 @@ namespace eController.Code
             string gpsPath = AppDomain.CurrentDomain.BaseDirectory + @"Resources\Exe\GPS.exe";
             if (new FileInfo(gpsPath).Exists)
             {
-                Process.Start(gpsPath);
+                Process.Start(gpsPath)?.Dispose();
             }
         }
     }

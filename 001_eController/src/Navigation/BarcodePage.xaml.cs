@@ -98,6 +98,7 @@ namespace eController.Navigation
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             InputTxt.Focus();
+            if (worker == null) Init();
             worker.RunWorkerAsync();
         }
 
@@ -171,6 +172,7 @@ namespace eController.Navigation
         {
             if (e.Cancelled || e.Error != null)
             {
+                if (e.Error != null) MessageBox.Show("Error: " + e.Error.Message);
             }
         }
 

@@ -11,8 +11,8 @@ namespace eController.Navigation
     public partial class ConfigPage : Page
     {
         /// <summary>
-        /// 119: Copied from MainWindow.isInitialize once, at construction. While it is false,
-        /// radio-button changes are not written to the EC.
+        /// 119: Copied from MainWindow.isInitialize in Init, at construction or reload. While it
+        /// is false, radio-button changes are not written to the EC.
         /// </summary>
         private bool isInitialize;
         private int   p1Data;
@@ -105,6 +105,7 @@ namespace eController.Navigation
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            if (worker == null) Init();
             if (!worker.IsBusy) worker.RunWorkerAsync();
         }
         #region Button
@@ -183,7 +184,9 @@ namespace eController.Navigation
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Cancelled || e.Error != null)
-            { }
+            {
+                if (e.Error != null) MessageBox.Show("Error: " + e.Error.Message);
+            }
         }
 
         /// <summary>

@@ -48,7 +48,9 @@ namespace eController.Navigation
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            CaptureBtn.Visibility = System.Windows.Visibility.Visible;
+            // The button shows once DoWork has found a reader.
+            CaptureBtn.Visibility = System.Windows.Visibility.Hidden;
+            if (worker == null) Init();
             worker.RunWorkerAsync();
         }
 
@@ -94,7 +96,7 @@ namespace eController.Navigation
                     // This relies on the enumeration started from Page_Loaded, and it always uses
                     // the first listed reader.
                     currentReader = readerCollection[0];
-                    OpenReader();
+                    if (!OpenReader()) return;
                     // The worker finishes as soon as the capture has started. The image arrives
                     // later through OnCaptured.
                     StartCaptureAsync(this.OnCaptured);
@@ -108,7 +110,7 @@ namespace eController.Navigation
 
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-
+            if (e.Error != null) MessageBox.Show("Error: " + e.Error.Message);
         }
 
         private bool OpenReader()
@@ -211,7 +213,8 @@ namespace eController.Navigation
             }
             catch (Exception ex)
             {
-                throw ex;
+                // This runs on the reader's thread, where a rethrow would end the program.
+                MessageBox.Show("Error:  " + ex.Message);
             }
         }
 

@@ -44,8 +44,10 @@ namespace eController.Navigation
         {
             if (proximityDevice != null)
             {
-                // Only the reference is cleared; the next load calls InitDevice, which fetches the
-                // device and attaches the handlers again.
+                // The handlers are detached and the reference cleared; the next load calls
+                // InitDevice, which fetches the device and attaches the handlers again.
+                proximityDevice.DeviceArrived -= ProximityDeviceArrived;
+                proximityDevice.DeviceDeparted -= ProximityDeviceDeparted;
                 proximityDevice = null;
                 System.GC.Collect();
             }

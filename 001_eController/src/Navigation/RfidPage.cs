@@ -78,7 +78,7 @@ namespace eController.Navigation
 
             if (TheFile.Exists)
             {
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.FileName = FileName;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.StartInfo.UseShellExecute = false;
@@ -110,7 +110,7 @@ namespace eController.Navigation
 
             if (TheFile.Exists)
             {
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.FileName = FileName;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.StartInfo.UseShellExecute = false;

@@ -148,6 +148,7 @@ namespace eController.Navigation
                     // as "512GB". A total of 4 or less matches no range and returns an empty
                     // string.
                     ulong total = (ulong)driveInfo["Size"] / 1024 / 1024 / 1024;
+                    driveInfo.Dispose();
                     for(int i = 2; i < 51; i++)
                     {
                         if(total > Math.Pow(2, i) && total <= Math.Pow(2, i+1))
