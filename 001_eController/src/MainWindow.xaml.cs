@@ -25,13 +25,13 @@ namespace eController
         public static bool isCacCardIn;
         public static bool isFingerIn;
         public static bool isNfcIn;
-        public static bool isVerfiy;
+        public static bool isVerify;
         public static bool is2DIn;
         /// <summary>
-        /// Despite the name, this is filled from EC RAM in MetroWindow_Loaded, not from the BIOS.
-        /// It is appended to, so it must start empty.
+        /// Filled from EC RAM in MetroWindow_Loaded: the eight characters that SystemInfoPage
+        /// shows as the EC version. It is appended to, so it must start empty.
         /// </summary>
-        public String BiosString = String.Empty;
+        public String ECVersion = String.Empty;
         Char[] ecbyte = new Char[8];
         /// <summary>
         /// The index and data pair: index at 0x4E, data at SIO_INDEX + 1 (0x4F). A write to the
@@ -48,7 +48,7 @@ namespace eController
         public MainWindow()
         {
             InitializeComponent();
-            isVerfiy = false;
+            isVerify = false;
             isInitialize = false;
             statePtr = new IntPtr(0);
             // The state handle is kept so MetroWindow_Closing can revert the redirection with the
@@ -98,11 +98,11 @@ namespace eController
             DllHelper.SetPortVal(SIO_INDEX, (IntPtr)I2EC_CFG_2F, 1);
 
             // Read data
-            Int32 flag = 0;
+            Int32 data = 0;
             // Only one byte is requested, so the result is 0 to 255.
-            DllHelper.GetPortVal((IntPtr)(SIO_INDEX + 1), out flag, 1);
+            DllHelper.GetPortVal((IntPtr)(SIO_INDEX + 1), out data, 1);
 
-            return flag;
+            return data;
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace eController
         /// </summary>
         private void MetroWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            //Init WinIb
+            //Init WinIo
             if (DllHelper.InitializeWinIo())
             {
                 isInitialize = true;
@@ -187,22 +187,22 @@ namespace eController
                 // eight characters.
                 for (byte x = 0; x < 8; x++)
                 {
-                    BiosString = BiosString + ecbyte[x].ToString();
+                    ECVersion = ECVersion + ecbyte[x].ToString();
                 }
                 // Case-insensitive substring match anywhere in the eight characters. For example,
-                // "X1MD0000" passes. isVerfiy gates every tile in Button_Click.
-                if (BiosString.ToLower().Contains("md") || BiosString.ToLower().Contains("mk"))
+                // "X1MD0000" passes. isVerify gates every tile in Button_Click.
+                if (ECVersion.ToLower().Contains("md") || ECVersion.ToLower().Contains("mk"))
                 {
-                    isVerfiy = true;
+                    isVerify = true;
                 }
                 else
                 {
-                    isVerfiy = false;
+                    isVerify = false;
                 }
             }
             else
             {
-                isVerfiy = false;
+                isVerify = false;
             }
 
             #region Check RFID
@@ -405,7 +405,7 @@ namespace eController
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             Button btn = sender as Button;
-            if (!isVerfiy) return;
+            if (!isVerify) return;
             switch (btn.Name)
             {
                 case "SystemInfoBtn":

@@ -225,7 +225,7 @@ namespace eController.Navigation
         /// </summary>
         private static int Read_ECRAM(byte HI_address, byte LO_address)
         {
-            int i;
+            int data;
 
             DllHelper.SetPortVal(SIO_INDEX, (IntPtr)I2EC_CFG_2E, 1);
             DllHelper.SetPortVal(SIO_INDEX + 1, (IntPtr)I2EC_HIGH_ADDR, 1);
@@ -242,8 +242,8 @@ namespace eController.Navigation
             DllHelper.SetPortVal(SIO_INDEX, (IntPtr)I2EC_CFG_2F, 1);
 
             // Width 1 reads a single byte from the data port.
-            DllHelper.GetPortVal((IntPtr)(SIO_INDEX + 1), out i, 1);
-            return (i);
+            DllHelper.GetPortVal((IntPtr)(SIO_INDEX + 1), out data, 1);
+            return data;
         }
 
 
