@@ -392,8 +392,7 @@ namespace eController
             {
                 bios = mo["SMBIOSBIOSVersion"].ToString();
             }
-            string returnValue = string.Format("{0}", bios);
-            return returnValue;
+            return bios;
         }
 
 

@@ -199,7 +199,7 @@ namespace eController.Navigation
             // Check IBF
             do
             {
-                Boolean retVal = DllHelper.GetPortVal((IntPtr)0x66, out flagVal, 1);
+                DllHelper.GetPortVal((IntPtr)0x66, out flagVal, 1);
             } while ((flagVal & 0x02) > 0);
         }
 

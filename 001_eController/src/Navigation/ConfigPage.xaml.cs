@@ -11,7 +11,7 @@ namespace eController.Navigation
     public partial class ConfigPage : Page
     {
         /// <summary>
-        /// 119: Copied from MainWindow.isInitialize in Init, at construction or reload. While it
+        /// Copied from MainWindow.isInitialize in Init, at construction or reload. While it
         /// is false, radio-button changes are not written to the EC.
         /// </summary>
         private bool isInitialize;

@@ -176,7 +176,7 @@ namespace eController.Navigation
         /// </summary>
         public void GetStatus()
         {
-            Constants.ResultCode result = currentReader.GetStatus();
+            currentReader.GetStatus();
 
             if (currentReader.Status.Status == Constants.ReaderStatuses.DP_STATUS_BUSY)
             {
